@@ -10,7 +10,7 @@ namespace CadAi.Setup {
     /// The setup window: install folder, the AutoCAD installations to load the plug-in into, and
     /// the install itself with its progress.
     /// </summary>
-    internal sealed class SetupForm : Form {
+    internal sealed class SetupForm : BrandForm {
         private readonly TextBox _pathBox = new TextBox();
         private readonly FlowLayoutPanel _cadList = new FlowLayoutPanel();
         private readonly Label _cadStatus = new Label();
@@ -20,16 +20,7 @@ namespace CadAi.Setup {
         private readonly RoundedButton _cancel = new RoundedButton { Text = UiText.Cancel, Accent = false };
         private readonly List<Control> _inputs = new List<Control>();
 
-        public SetupForm() {
-            Text = UiText.Title;
-            Font = new Font("Microsoft YaHei UI", 9F);
-            BackColor = UiColors.Page;
-            FormBorderStyle = FormBorderStyle.FixedSingle;
-            MaximizeBox = false;
-            StartPosition = FormStartPosition.CenterScreen;
-            ClientSize = new Size(720, 624);
-            Controls.Add(new BrandPanel());
-
+        public SetupForm() : base(UiText.Title, UiText.SetupSubtitle, new Size(720, 624)) {
             // The three steps in order, 232 px apart.
             string[] steps = { UiText.StepPath, UiText.StepCad, UiText.StepFinish };
             for (int i = 0; i < steps.Length; i++) {

@@ -7,20 +7,12 @@ namespace CadAi.Setup {
     /// <summary>
     /// The window that <c>ZenroVio.exe /uninstall</c> opens: asks once, then removes the plug-in.
     /// </summary>
-    internal sealed class UninstallForm : Form {
+    internal sealed class UninstallForm : BrandForm {
         private readonly Label _status = new Label();
         private readonly RoundedButton _uninstall = new RoundedButton { Text = UiText.Uninstall };
         private readonly RoundedButton _cancel = new RoundedButton { Text = UiText.Cancel, Accent = false };
 
-        public UninstallForm() {
-            Text = UiText.UninstallTitle;
-            Font = new Font("Microsoft YaHei UI", 9F);
-            BackColor = UiColors.Page;
-            FormBorderStyle = FormBorderStyle.FixedSingle;
-            MaximizeBox = false;
-            StartPosition = FormStartPosition.CenterScreen;
-            ClientSize = new Size(520, 300);
-            Controls.Add(new BrandPanel { Subtitle = UiText.UninstallTitle });
+        public UninstallForm() : base(UiText.UninstallTitle, UiText.UninstallTitle, new Size(520, 300)) {
             Controls.Add(new Label { Text = UiText.UninstallPrompt, Bounds = new Rectangle(28, 116, 464, 48), ForeColor = UiColors.Ink });
             _status.Bounds = new Rectangle(28, 176, 464, 22);
             _status.ForeColor = UiColors.Muted;
