@@ -413,11 +413,11 @@ namespace CadAi.Setup
         private static void DeleteInstallRoot(string installRoot, string logPath)
         {
             var currentExe = Application.ExecutablePath;
-            foreach (var dir in Directory.GetDirectories(installRoot))
+            foreach (var dir in Directory.GetDirectories(installRoot, "app"))
             {
                 Directory.Delete(dir, true);
             }
-            foreach (var file in Directory.GetFiles(installRoot))
+            foreach (var file in Directory.GetFiles(installRoot, "ZenroVio.exe").Concat(Directory.GetFiles(installRoot, "Uninstall-WelsaLorCadAi.ps1")))
             {
                 if (string.Equals(file, currentExe, StringComparison.OrdinalIgnoreCase)) continue;
                 File.Delete(file);
@@ -428,9 +428,9 @@ namespace CadAi.Setup
                 Process.Start(new ProcessStartInfo("cmd.exe", args) { WindowStyle = ProcessWindowStyle.Hidden, CreateNoWindow = true });
                 File.AppendAllText(logPath, "scheduled self delete\r\n");
             }
-            else
+            else if (!Directory.EnumerateFileSystemEntries(installRoot).Any())
             {
-                Directory.Delete(installRoot, true);
+                Directory.Delete(installRoot, false);
             }
         }
 

@@ -167,6 +167,12 @@ namespace CadAi.Setup.Tests
                 Assert.Null(Registry.LocalMachine.OpenSubKey(InstallTarget.ProductKey));
                 Assert.Null(Registry.LocalMachine.OpenSubKey(InstallTarget.UninstallKey));
                 Assert.False(Directory.Exists(target.Root));
+
+                Installer.Install(target.Root, new[] { Cad2024 }, target.Log, null);
+                Directory.CreateDirectory(Path.Combine(target.Root, "mine"));
+                File.WriteAllText(Path.Combine(target.Root, "mine.txt"), "kept");
+                Installer.Uninstall(target.Log);
+                Assert.Equal(new[] { "mine", "mine.txt" }, Directory.GetFileSystemEntries(target.Root).Select(Path.GetFileName).OrderBy(n => n));
             }
         }
     }
