@@ -264,8 +264,6 @@ namespace CadAi.Setup
             var candidates = new List<string>();
             candidates.Add(installRoot);
             candidates.Add(Path.Combine(installRoot, "app"));
-            candidates.Add(bundleRoot);
-            candidates.Add(bundleRoot.TrimEnd('\\') + "\\...");
             foreach (var cad in cadInstalls)
             {
                 var suffix = cad.IsFallback ? "All" : cad.Year.ToString();

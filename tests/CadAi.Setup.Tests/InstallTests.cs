@@ -129,6 +129,7 @@ namespace CadAi.Setup.Tests
                 Assert.Equal(@"C:\Older\", trusted[0]);
                 Assert.Contains(target.Root + "\\", trusted);
                 Assert.Contains(Path.Combine(InstallTarget.BundleRoot, "WelsaLorCadAi_All.bundle") + "\\...", trusted);
+                Assert.DoesNotContain(trusted, p => p.TrimEnd('\\', '.') == InstallTarget.BundleRoot);
                 using (var key = Registry.LocalMachine.OpenSubKey(InstallTarget.AutoCadKey + @"\Install"))
                 {
                     Assert.Contains(target.Root + "\\", ((string)key.GetValue("ACADProfile_TrustedPaths")).Split(';'));
