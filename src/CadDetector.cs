@@ -27,8 +27,7 @@ namespace CadAi.Setup
             ScanUninstallRegistry(result, Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall"));
             ScanUninstallRegistry(result, Registry.LocalMachine.OpenSubKey(@"Software\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall"));
 
-            var values = result.Values.OrderBy(c => c.Year).ToList();
-            return values;
+            return result.Values.OrderBy(c => c.Year).ToList();
         }
 
         private static IEnumerable<string> ProgramFilesRoots()
