@@ -6,7 +6,6 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Reflection;
-using System.Security.Principal;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
@@ -216,8 +215,7 @@ namespace CadAi.Setup
         private static string ToHttpFallback(string url)
         {
             if (string.IsNullOrWhiteSpace(url)) return FallbackDefaultPackageUrl;
-            return url.Replace("https://cadai-updates.example/", "http://cadai-updates.example/")
-                      .Replace("https://cadai-updates.example/", "http://cadai-updates.example/");
+            return url.Replace("https://cadai-updates.example/", "http://cadai-updates.example/");
         }
 
         private static void DownloadFile(string url, string target, Action<string, int> progress)
@@ -440,7 +438,6 @@ namespace CadAi.Setup
                 key.SetValue("InstallRoot", installRoot);
                 key.SetValue("InstalledCadVersions", string.Join(",", cadInstalls.Select(c => c.IsFallback ? "All" : c.Year.ToString()).ToArray()));
             }
-            string unin = "\"" + setupTarget + "\" /uninstall";
             using (var key = Registry.LocalMachine.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\WelsaLorCadAi"))
             {
                 key.SetValue("DisplayName", "老王CAD AI插件 内测版");
@@ -448,7 +445,7 @@ namespace CadAi.Setup
                 key.SetValue("Publisher", "老王CAD");
                 key.SetValue("InstallLocation", installRoot);
                 key.SetValue("DisplayIcon", setupTarget);
-                key.SetValue("UninstallString", unin);
+                key.SetValue("UninstallString", "\"" + setupTarget + "\" /uninstall");
                 key.SetValue("NoModify", 1, RegistryValueKind.DWord);
                 key.SetValue("NoRepair", 1, RegistryValueKind.DWord);
             }
