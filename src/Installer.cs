@@ -224,7 +224,7 @@ namespace CadAi.Setup
             request.Timeout = 20000;
             request.ReadWriteTimeout = 20000;
             request.UserAgent = "ZenroVio";
-            using (var response = (HttpWebResponse)request.GetResponse())
+            using (var response = request.GetResponse())
             using (var input = response.GetResponseStream())
             using (var output = File.Create(target))
             {
